@@ -1,0 +1,9 @@
+namespace RC808Edit
+{
+    /// <summary>
+    /// Base class of the tracks
+    /// </summary>
+    class Track
+    {
+    }
+}
