@@ -272,7 +272,6 @@ namespace RC808Edit
             this.editToolStripMenuItem.Name = "editToolStripMenuItem";
             this.editToolStripMenuItem.Text = "Edit";
             this.undoToolStripMenuItem.Name = "undoToolStripMenuItem";
-            this.undoToolStripMenuItem.ShortcutKeys = Keys.Control | Keys.Z;
             this.undoToolStripMenuItem.Text = "Undo";
             this.undoToolStripMenuItem.Click += new EventHandler(this.undoToolStripMenuItem_Click);
             this.settingToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] { this.midiPortToolStripMenuItem, this.metronomeToolStripMenuItem });
