@@ -85,7 +85,7 @@ namespace RC808Edit
         internal static extern int midiOutGetDevCapsA(int uDeviceID, ref MIDIOUTCAPS pMidiOutCaps, int cbMidiOutCaps);
 
         [DllImport("winmm.dll")]
-        internal static extern int midiOutOpen(out nint lphMidiIn, int uDeviceID, MidiInProc dwCallback, nint dwCallbackInstance, int dwFlags);
+        internal static extern int midiOutOpen(out nint lphMidiOut, int uDeviceID, MidiInProc dwCallback, nint dwCallbackInstance, int dwFlags);
 
         [DllImport("winmm.dll")]
         internal static extern int midiOutClose(nint hMidiOut);
@@ -148,7 +148,7 @@ namespace RC808Edit
             // CALLBACK_FUNCTION makes winmm call OnMessage directly for each incoming event; the
             // instance value 0 is not read by OnMessage.
             int ret = midiInOpen(out hMidiIn, indev, MidiInCallback, 0, CALLBACK_FUNCTION);
-            bInPortOpen = ret == 0 ? true : false;
+            bInPortOpen = ret == MMSYSERR_NOERROR;
             // midiInStart runs even when the open failed, and its result is not checked; the
             // returned flag reflects only the open.
             midiInStart(hMidiIn);
@@ -234,7 +234,7 @@ namespace RC808Edit
             // No callback and flags 0, so output never reports events back; the handle is used
             // only by SendShortMsg.
             int ret = midiOutOpen(out hMidiOut, outdev, null, 0, 0);
-            bOutPortOpen = ret==0 ? true : false;
+            bOutPortOpen = ret == MMSYSERR_NOERROR;
             return bOutPortOpen;
         }
 
@@ -248,7 +248,7 @@ namespace RC808Edit
                 midiOutClose(hMidiOut);
                 // Unlike CloseInPort, the flag is cleared only inside the branch, with the same
                 // outcome.
-                bOutPortOpen = false; ;
+                bOutPortOpen = false;
             }
         }
 
@@ -266,7 +266,7 @@ namespace RC808Edit
             // below.
             for (i = 0; i < data.Length; i++)
             {
-                tmp[i] = (byte)data[i];
+                tmp[i] = data[i];
             }
 
             // Program change messages (status 0xCn) are dropped and never sent.
