@@ -154,9 +154,9 @@ namespace RC808Edit
         /// </summary>
         private void InitMidi()
         {
-            int inNumDevs = this.parent.midi.GetInNumDevs();
+            int numDevs = this.parent.midi.GetInNumDevs();
             int foundIndex = -1;
-            for (int i = 0; i < inNumDevs; i++)
+            for (int i = 0; i < numDevs; i++)
             {
                 string inDeviceName = this.parent.midi.GetInDeviceName(i);
                 this.comboBox1.Items.Add(inDeviceName);
@@ -177,9 +177,9 @@ namespace RC808Edit
                 this.parent.set1.sMidiInPortName = this.parent.midi.GetInDeviceName(foundIndex);
             }
             // The count variable is reused here for output devices.
-            inNumDevs = this.parent.midi.GetOutNumDevs();
+            numDevs = this.parent.midi.GetOutNumDevs();
             foundIndex = -1;
-            for (int j = 0; j < inNumDevs; j++)
+            for (int j = 0; j < numDevs; j++)
             {
                 string outDeviceName = this.parent.midi.GetOutDeviceName(j);
                 this.comboBox2.Items.Add(outDeviceName);
